@@ -613,7 +613,7 @@ namespace CODINGRAPH
             for (int i = 0; i < src.Tokens.Count; i++)
             {
                 Token t = src.Tokens[i];
-                if (t.Type != TokenType.NONE && t.Type != TokenType.UNUSED && t.Root != null)
+                if (t.Type != TokenType.UNDEFINED && t.Type != TokenType.UNUSED && t.Root != null)
                 {
                     Block b = t.Root;
                     while (b != null)
@@ -714,7 +714,7 @@ namespace CODINGRAPH
                         // The outline switches between dotted and dashed with the parity of the
                         // mouse y, so it changes as the mouse moves.
                         box_pen.DashStyle = (int)(mouse.Y) % 2 == 0 ? DashStyle.Dot : DashStyle.Dash;
-                        g.DrawRectangle(box_pen, rect);
+                        g.DrawRectangle(box_pen, rect.X, rect.Y, rect.Width, rect.Height);
                     }
                     high_light_block = b;
                     return true;
@@ -807,10 +807,10 @@ namespace CODINGRAPH
             {
                 RectangleF rs = vbox[vn];
                 g.FillRectangle(var_box_brush[vn], rs);
-                g.DrawRectangle(var_box_pen[vn], rs);
+                g.DrawRectangle(var_box_pen[vn], rs.X, rs.Y, rs.Width, rs.Height);
                 if (vx.Type == TokenType.PARAMETER)
                 {
-                    g.DrawRectangle(var_box_pen[vn], new RectangleF(rs.Left + 2, rs.Top + 2, rs.Width - 4, rs.Height - 4));
+                    g.DrawRectangle(var_box_pen[vn], rs.Left + 2, rs.Top + 2, rs.Width - 4, rs.Height - 4);
                 }
                 SizeF temp = g.MeasureString(vx.Buffer, font);
                 if (temp.Width < var_box_width - padding_left)
@@ -937,7 +937,7 @@ namespace CODINGRAPH
                 {
                     continue;
                 }
-                if(tx.Left.Buffer == ".")
+                if(t.Left.Buffer == ".")
                 {
                     continue;
                 }

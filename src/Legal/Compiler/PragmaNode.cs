@@ -2,10 +2,6 @@
  * A plain tree node that holds one entry's type, token, source text and a validity flag, linked to
  * one parent and any number of children; it has no behaviour of its own.
  */
-using static Legal.Compiler.Compiler;
-using static Legal.Compiler.Compiler.functions;
-using static Legal.Language.GrimBasic;
-using Legal.Tokens;
 using Int_t = System.Int32;
 using Integer_t = System.Int64;
 using Real_t = System.Double;
@@ -16,12 +12,8 @@ using FLOAT_t = System.Single;
 using System;
 using System.Security.Principal;
 using System.Collections.Generic;
-using Legal.Language;
-using Legal.Runtime;
 using System.Data.Common;
 using System.Collections.Concurrent;
-using System.Reflection.Metadata.Ecma335;
-using System.Reflection.PortableExecutable;
 
 namespace Legal.Compiler;
 

@@ -614,7 +614,7 @@ namespace Legal.Compiler
 		}
 
 		/// <summary>
-		/// Stops before \r or \r\n, leaving the break for Scan; i ends at the break or at
+		/// Stops before \r, \n or \r\n, leaving the break for Scan; i ends at the break or at
 		/// Content.Length.
 		/// </summary>
 		private string __scan_to_line_end(ref int i)
@@ -628,7 +628,7 @@ namespace Legal.Compiler
 				{
 					break;
 				}
-				if (s == "\r")
+				if (s == "\r" || s == "\n")
 				{
 					break;
 				}

@@ -39,7 +39,7 @@ namespace Legal.Compiler
                     {
                         if (ctx[ii].Length >= 1)
                         {
-                            string[] keytmp = ctx[ii].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                            string[] keytmp = ctx[ii].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (string s in keytmp)
                             {
                                 string k = s.Trim();
@@ -67,7 +67,7 @@ namespace Legal.Compiler
                     // Empty pieces from trailing or doubled commas are dropped by
                     // RemoveEmptyEntries, and duplicates within a language are skipped, so "a,,b,"
                     // yields a and b.
-                    string[] keytmp = ctx[index].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                    string[] keytmp = ctx[index].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string s in keytmp)
                     {
                         string k = s.Trim();

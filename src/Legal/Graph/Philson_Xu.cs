@@ -11,7 +11,6 @@ using Legal.AI.Algorithm;
 using Legal.Compiler;
 using System.Data;
 using System.Drawing;
-using System.Runtime.InteropServices.JavaScript;
 
 namespace Legal.Graph;
 

@@ -49,6 +49,13 @@ namespace Legal.Graph
         {
             return new Point2D(a.X - b.X,a.Y - b.Y);
         }
+        /// <summary>
+        /// Euclidean distance between two points; coincident points give 0.
+        /// </summary>
+        public static double Distance(Point2D p1, Point2D p2)
+        {
+            return (p1 - p2).Length;
+        }
         public static Point2D operator * (Point2D a,double b)
         {
             return new Point2D(a.X * b,a.Y * b);

@@ -575,7 +575,7 @@ namespace Legal.Graph
 			SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
 			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
-			PointF center = new(points[node.Id].X, points[node.Id].Y);
+			PointF center = new((float)points[node.Id].X, (float)points[node.Id].Y);
 
 			PointF[] rhomb = {
 					new (center.X,        center.Y - rad),
@@ -588,7 +588,7 @@ namespace Legal.Graph
 			g.FillPolygon(brush_back, rhomb);
 			g.DrawPolygon(pen_border, rhomb);
 
-			RectangleF rectf = new(points[node.Id].X - rad * 3.0F, points[node.Id].Y - rad, rad * 6.0F, rad * 2.0F);
+			RectangleF rectf = new((float)points[node.Id].X - rad * 3.0F, (float)points[node.Id].Y - rad, rad * 6.0F, rad * 2.0F);
 
 			g.SetClip(rectf);
 			g.DrawString(node.Content.Trim(), node_font, brush_text, rectf, stringFormat);
@@ -609,8 +609,8 @@ namespace Legal.Graph
 
 			// Circle
 			RectangleF rectf = new(
-				points[node.Id].X - rad * 3.0F,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad * 3.0F,
+				(float)points[node.Id].Y - rad,
 				rad * 6.0F,
 				rad * 2.0F
 				);
@@ -636,8 +636,8 @@ namespace Legal.Graph
 
 			// Circle
 			RectangleF rectf = new(
-				points[node.Id].X - rad * 3.0F,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad * 3.0F,
+				(float)points[node.Id].Y - rad,
 				rad * 6.0F,
 				rad * 2.0F
 				);
@@ -663,8 +663,8 @@ namespace Legal.Graph
 
 			// Circle
 			RectangleF rectf = new(
-				points[node.Id].X - rad,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad,
+				(float)points[node.Id].Y - rad,
 				rad * 2.0F,
 				rad * 2.0F
 				);
@@ -691,8 +691,8 @@ namespace Legal.Graph
 
 			// Circle
 			RectangleF rectf = new(
-				points[node.Id].X - rad,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad,
+				(float)points[node.Id].Y - rad,
 				rad * 2.0F,
 				rad * 2.0F
 				);
@@ -715,8 +715,8 @@ namespace Legal.Graph
 
 			// Circle
 			RectangleF rectf = new(
-				points[node.Id].X - rad,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad,
+				(float)points[node.Id].Y - rad,
 				rad * 2.0F,
 				rad * 2.0F
 				);
@@ -744,16 +744,16 @@ namespace Legal.Graph
 			SolidBrush brush_text = new(Color.FromArgb(32, 32, 32));
 
 			RectangleF rectf = new(
-				points[node.Id].X - rad * 3.0F,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad * 3.0F,
+				(float)points[node.Id].Y - rad,
 				rad * 6.0F,
 				rad * 2.0F
 				);
 
 			g.FillRectangle(brush_back, rectf);
-			g.DrawRectangle(pen_border, rectf);
+			g.DrawRectangle(pen_border, rectf.X, rectf.Y, rectf.Width, rectf.Height);
 
-			var list = node.Content.Replace("\r", "").Split('\n', StringSplitOptions.RemoveEmptyEntries);
+			var list = node.Content.Replace("\r", "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 			var ftspc = g.MeasureString(list[0], node_font);
 			var ftheight = ftspc.Height;
 			var increment = list.Length;
@@ -792,7 +792,7 @@ namespace Legal.Graph
 			SolidBrush brush_back = new(Color.FromArgb(_alpha, 255, 100, 255));
 			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
-			PointF center = new(points[node.Id].X, points[node.Id].Y);
+			PointF center = new((float)points[node.Id].X, (float)points[node.Id].Y);
 
 			PointF[] pg = {
 					new (center.X + rad * 2.5F,    center.Y - rad),
@@ -807,8 +807,8 @@ namespace Legal.Graph
 			g.DrawPolygon(pen_border, pg);
 
 			RectangleF rectf = new(
-				points[node.Id].X - rad * 3.0F,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad * 3.0F,
+				(float)points[node.Id].Y - rad,
 				rad * 6.0F,
 				rad * 2.0F
 				);
@@ -830,8 +830,8 @@ namespace Legal.Graph
 			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
 			RectangleF rectf = new(
-				points[node.Id].X - rad,
-				points[node.Id].Y - rad,
+				(float)points[node.Id].X - rad,
+				(float)points[node.Id].Y - rad,
 				rad * 2.0F,
 				rad * 2.0F
 				);
@@ -844,6 +844,60 @@ namespace Legal.Graph
 			g.ResetClip();
 
 			node.AddHotCircle(rectf, rad);
+		}
+
+		/// <summary>
+		/// Draws one rule inside the chart's pan and zoom: along its routed Path when it has one,
+		/// else straight from points[From] to points[To]. Path points are in the raw layout units
+		/// of Nodes[i].X/Y, so they are mapped by the uniform scale and offset that take
+		/// Nodes[From] and Nodes[To] to points[From] and points[To]. The line stops where it
+		/// crosses the target's outline, and the arrowhead is put there.
+		/// </summary>
+		private void __draw_link(Graphics g, TupleRule rule, int _alpha, bool movie)
+		{
+			Pen pen_base = rule.HighLight ? relink_line_pen : link_line_pen;
+			SolidBrush brush_base = rule.HighLight ? relink_line_brush : link_line_brush;
+			using Pen pen = new(Color.FromArgb(_alpha, pen_base.Color), pen_base.Width);
+			using SolidBrush brush = new(Color.FromArgb(_alpha, brush_base.Color));
+
+			Point2D from = points[rule.From];
+			Point2D to = points[rule.To];
+			List<PointF> line = new() { new((float)from.X, (float)from.Y), new((float)to.X, (float)to.Y) };
+
+			Point2D raw_from = new(Nodes[rule.From].X, Nodes[rule.From].Y);
+			double raw_length = Point2D.Distance(raw_from, new Point2D(Nodes[rule.To].X, Nodes[rule.To].Y));
+			if (rule.Path.Count >= 2 && raw_length > 0)
+			{
+				double scale = Point2D.Distance(from, to) / raw_length;
+				line.Clear();
+				foreach (Point p in rule.Path)
+				{
+					line.Add(new((float)(from.X + (p.X - raw_from.X) * scale), (float)(from.Y + (p.Y - raw_from.Y) * scale)));
+				}
+			}
+
+			// The last segment that crosses the target's outline ends the line at the crossing.
+			for (int k = line.Count - 2; k >= 0; k--)
+			{
+				if (Nodes[rule.To].Intersection(line[k], line[k + 1], out PointF pp))
+				{
+					line.RemoveRange(k + 1, line.Count - k - 1);
+					line.Add(pp);
+					break;
+				}
+			}
+
+			for (int k = 0; k < line.Count - 1; k++)
+			{
+				__draw_link_line(g, pen, line[k], line[k + 1]);
+			}
+
+			PointF p1 = line[line.Count - 2];
+			PointF p2 = line[line.Count - 1];
+			if (p1 != p2)
+			{
+				__draw_link_arrow(g, pen, brush, p1, p2);
+			}
 		}
 
 		private void __draw_link_line(Graphics g, Pen pn, PointF p1, PointF p2)
