@@ -414,9 +414,9 @@ namespace Legal.Compiler
         // +- int,short,long,float,double,double,decimal
         new(@"^([\-]|[\+])?[1-9][0-9_]*(l|L)?(u|U)?$"),
         // +- int,short,long,float,double,double,decimal
-        new(@"^([\-]|[\+])?[0-9]*[.][0-9][0-9_]+(f|F|m|M)?$"),
+        new(@"^([\-]|[\+])?[0-9]*[.][0-9][0-9_]*(f|F|m|M)?$"),
                 // +- int,short,long,float,double,double,decimal
-                new(@"^([\-]|[\+])?[0-9]+[.][0-9][0-9_]+(e|E)([\-]|[\+])?[0-9]+(f|F|m|M)?$"),
+                new(@"^([\-]|[\+])?[0-9]+[.][0-9][0-9_]*(e|E)([\-]|[\+])?[0-9]+(f|F|m|M)?$"),
                 // +- int,short,long, hex
                 new(@"^([\-]|[\+])?[0](x|X)[0-9a-fA-F_]+(u|U)?(l|L)?$"),
                 // +- int,short,long, hex
