@@ -534,9 +534,9 @@ namespace Legal.Compiler
                 __brackets(b, q, body, cases);
                 q = __mate(q) + 1;
             }
-            else if (q < end)
+            else if (q < end && B(q) != "{")
             {
-                // A body without braces is its one statement.
+                // A body without braces is its one statement; an unpaired "{" is no body.
                 Block br = __new_block(BlockType.BRACKETS, "", q, b);
                 q = __statement(br, q, end, body);
                 br.Right = sig[q - 1];
