@@ -4,8 +4,6 @@
  * read: node i has Id i, node 0 is BEGIN, every edge back to a loop is REVERSE, and flow that
  * runs off the end reaches END. Graph_Goto_Connection then joins each goto to its label.
  */
-using System.Text;
-using System.Text.RegularExpressions;
 using Legal.Graph;
 
 namespace Legal.Compiler
@@ -97,27 +95,6 @@ namespace Legal.Compiler
             int m = __graph_node(g, TupleNodeType.MIDDLE, token, "", "", "");
             __graph_link(g, outs, m);
             return new List<int> { m };
-        }
-
-        /// <summary>
-        /// The source lines of tokens a to b, each trimmed, comments and inactive code left out.
-        /// </summary>
-        private string __code(int a, int b)
-        {
-            StringBuilder sb = new StringBuilder();
-            for (int i = a; i <= b && i < Tokens.Count; i++)
-            {
-                Token t = Tokens[i];
-                if (t.Type == TokenType.LINE)
-                {
-                    sb.Append('\n');
-                }
-                else if (t.Type != TokenType.COMMENT && t.Type != TokenType.PRAGMA && t.Type != TokenType.UNUSED && t.Type != TokenType.STRING_INSERT_BEGIN && t.Type != TokenType.STRING_INSERT_END)
-                {
-                    sb.Append(t.Buffer);
-                }
-            }
-            return string.Join("\n", sb.ToString().Split('\n').Select(l => Regex.Replace(l, @"\s+", " ").Trim()).Where(l => l.Length > 0));
         }
 
         /// <summary>

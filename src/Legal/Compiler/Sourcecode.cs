@@ -169,10 +169,6 @@ namespace Legal.Compiler
                 }
             }
             int i = 0;
-            string __join(string op, List<string> items)
-            {
-                return items.Count == 1 ? items[0] : op + "(" + string.Join(",", items) + ")";
-            }
             string __unary()
             {
                 if (i >= words.Count)
@@ -195,26 +191,19 @@ namespace Legal.Compiler
                 }
                 return w;
             }
-            string __and()
+            // Operands joined by word, such as "a && b && c", become op(a,b,c).
+            string __chain(string word, string op, Func<string> operand)
             {
-                List<string> items = new List<string> { __unary() };
-                while (i < words.Count && words[i] == "&&")
+                List<string> items = new List<string> { operand() };
+                while (i < words.Count && words[i] == word)
                 {
                     i++;
-                    items.Add(__unary());
+                    items.Add(operand());
                 }
-                return __join("&", items);
+                return items.Count == 1 ? items[0] : op + "(" + string.Join(",", items) + ")";
             }
-            string __or()
-            {
-                List<string> items = new List<string> { __and() };
-                while (i < words.Count && words[i] == "||")
-                {
-                    i++;
-                    items.Add(__and());
-                }
-                return __join("|", items);
-            }
+            string __and() => __chain("&&", "&", __unary);
+            string __or() => __chain("||", "|", __and);
             return __or();
         }
         #endregion
@@ -378,9 +367,10 @@ namespace Legal.Compiler
         }
 
         /// <summary>
-        /// The text of tokens a to b inclusive on one line, comments and inactive code left out.
+        /// The source lines of tokens a to b inclusive, each trimmed, comments and inactive code
+        /// left out.
         /// </summary>
-        private string __text(int a, int b)
+        private string __code(int a, int b)
         {
             StringBuilder sb = new StringBuilder();
             for (int i = a; i <= b && i < Tokens.Count; i++)
@@ -388,14 +378,22 @@ namespace Legal.Compiler
                 Token t = Tokens[i];
                 if (t.Type == TokenType.LINE)
                 {
-                    sb.Append(' ');
+                    sb.Append('\n');
                 }
                 else if (t.Type != TokenType.COMMENT && t.Type != TokenType.PRAGMA && t.Type != TokenType.UNUSED && t.Type != TokenType.STRING_INSERT_BEGIN && t.Type != TokenType.STRING_INSERT_END)
                 {
                     sb.Append(t.Buffer);
                 }
             }
-            return Regex.Replace(sb.ToString(), @"\s+", " ").Trim();
+            return string.Join("\n", sb.ToString().Split('\n').Select(l => Regex.Replace(l, @"\s+", " ").Trim()).Where(l => l.Length > 0));
+        }
+
+        /// <summary>
+        /// The same text on one line.
+        /// </summary>
+        private string __text(int a, int b)
+        {
+            return __code(a, b).Replace('\n', ' ');
         }
         #endregion
 
