@@ -1,7 +1,7 @@
 /*
- * The hovered function's flowchart: built, laid out and drawn through CodePanel, and the nodes and
- * rules Graph_Building gives each kind of statement, written as "From>To" with the rule's
- * direction when it is not DEFAULT.
+ * The hovered function's flowchart: built, laid out, drawn, panned and walked through CodePanel,
+ * every node on a route, and the nodes and rules Graph_Building gives each kind of statement,
+ * written as "From>To" with the rule's direction when it is not DEFAULT.
  */
 using Legal.Compiler;
 using Legal.Graph;
@@ -32,6 +32,56 @@ namespace CODINGRAPH.Tests
             Panel.Paint(985, 15);
         }
 
+        /// <summary>
+        /// A function tall enough that its box covers the whole chart, with a loop in its chart.
+        /// </summary>
+        private static readonly string Tall = "int F(int n)\n{\n" + new string('\n', 24) + "    while (n > 0)\n        n--;\n    return n;\n}\n";
+
+        [Fact]
+        public void Dragging_pans_the_chart()
+        {
+            CodePanel.Init("pan.cs", Tall);
+            Panel.Paint(985, 15);
+            Panel.Paint(985, 15);
+            PointF p = Panel.Node();
+            CodePanel.Graph_MouseMove(30, 40);
+            Assert.False(CodePanel.Graph_MouseInNode(new PointF(p.X + 30, p.Y)));
+            Assert.False(CodePanel.Graph_MouseInNode(new PointF(p.X, p.Y + 40)));
+            Assert.True(CodePanel.Graph_MouseInNode(new PointF(p.X + 30, p.Y + 40)));
+        }
+
+        [Fact]
+        public void Clicking_a_node_plays_the_walk_along_its_paths()
+        {
+            // The walk lists its paths in white headers in the right tenth, where nothing else is
+            // white.
+            int __listed(Bitmap bmp) => Enumerable.Range(900, 100).Sum(x => Enumerable.Range(0, 700).Count(y => bmp.GetPixel(x, y).ToArgb() == Color.White.ToArgb()));
+            CodePanel.Init("walk.cs", Tall);
+            Panel.Paint(985, 15);
+            Panel.Paint(985, 15);
+            PointF p = Panel.Node();
+            Assert.Equal(0, __listed(Panel.Paint(p.X, p.Y)));
+            Assert.True(CodePanel.Graph_MouseInNode(p));
+            Panel.Paint(p.X, p.Y, true);
+            Assert.True(__listed(Panel.Paint(p.X, p.Y, true)) > 0);
+        }
+
+        [Fact]
+        public void Every_node_of_a_loop_lies_on_a_route_from_begin_to_an_exit()
+        {
+            foreach ((string code, LANGUAGE_NAME language) in new[] {
+                ("function fizz(n) {\n    for (let i = 1; i <= n; i++) {\n        if (i % 15 == 0) {\n            out(\"FizzBuzz\");\n        } else if (i % 3 == 0) {\n            out(\"Fizz\");\n        } else {\n            out(i);\n        }\n    }\n}\n", LANGUAGE_NAME.JAVA_SCRIPT),
+                ("def f(xs):\n    for x in xs:\n        if x:\n            continue\n        x += 1\n    else:\n        x = 0\n    return x\n", LANGUAGE_NAME.PYTHON) })
+            {
+                Sourcecode src = Panel.Parse(code, language);
+                TupleGraph g = new TupleGraph();
+                src.Graph_Building(g, src.Blocks.First(b => src.Graph_Function_Check(b)));
+                src.Graph_Goto_Connection(g);
+                g.Optimization();
+                Assert.Equal(g.Nodes.Select(n => n.Id), g.GetPaths(g.GetGraph(0x10)).SelectMany(x => x).Distinct().OrderBy(i => i));
+            }
+        }
+
         [Fact]
         public void Functions_over_32_nodes_get_no_chart()
         {
@@ -54,7 +104,7 @@ namespace CODINGRAPH.Tests
         [Fact]
         public void Loops_run_back_and_break_and_continue_leave_them()
         {
-            Assert.Equal("BEGIN(F)>LOOP(n > 0) LOOP(n > 0)>STATEMENT(n--;) STATEMENT(n--;)>LOOP(n > 0):REVERSE LOOP(n > 0)>LOOP(;;) LOOP(;;)>IF(n > 9) IF(n > 9)>BREAK(break;) IF(n > 9)>IF(n < 0) IF(n < 0)>CONTINUE(continue;) CONTINUE(continue;)>LOOP(;;):REVERSE IF(n < 0)>STATEMENT(n++;) STATEMENT(n++;)>LOOP(;;):REVERSE LOOP(;;)>STATEMENT(n--;) BREAK(break;)>STATEMENT(n--;) STATEMENT(n--;)>LOOP(n > 5) LOOP(n > 5)>STATEMENT(n--;):REVERSE LOOP(n > 5)>END(END)",
+            Assert.Equal("BEGIN(F)>LOOP(n > 0) LOOP(n > 0)>STATEMENT(n--;) STATEMENT(n--;)>LOOP(n > 0):REVERSE LOOP(n > 0)>LOOP(;;) STATEMENT(n--;)>LOOP(;;) LOOP(;;)>IF(n > 9) IF(n > 9)>BREAK(break;) IF(n > 9)>IF(n < 0) IF(n < 0)>CONTINUE(continue;) CONTINUE(continue;)>LOOP(;;):REVERSE IF(n < 0)>STATEMENT(n++;) STATEMENT(n++;)>LOOP(;;):REVERSE STATEMENT(n++;)>MIDDLE CONTINUE(continue;)>MIDDLE LOOP(;;)>STATEMENT(n--;) MIDDLE>STATEMENT(n--;) BREAK(break;)>STATEMENT(n--;) STATEMENT(n--;)>LOOP(n > 5) LOOP(n > 5)>STATEMENT(n--;):REVERSE LOOP(n > 5)>END(END)",
                 Rules("void F(int n)\n{\n    while (n > 0) { n--; }\n    for (;;) { if (n > 9) break; if (n < 0) continue; n++; }\n    do { n--; } while (n > 5);\n}\n"));
         }
 
@@ -70,9 +120,9 @@ namespace CODINGRAPH.Tests
         [Fact]
         public void Python_and_Go_functions_are_charted()
         {
-            Assert.Equal("BEGIN(f)>LOOP(x in xs) LOOP(x in xs)>IF(x) IF(x)>CONTINUE(continue) CONTINUE(continue)>LOOP(x in xs):REVERSE IF(x)>BRANCH(x > 1) BRANCH(x > 1)>BREAK(break) IF(x)>LOOP(x in xs):REVERSE LOOP(x in xs)>LOOP(True) BREAK(break)>LOOP(True) LOOP(True)>STATEMENT(pass) STATEMENT(pass)>LOOP(True):REVERSE LOOP(True)>RETURN(return 0)",
+            Assert.Equal("BEGIN(f)>LOOP(x in xs) LOOP(x in xs)>IF(x) IF(x)>CONTINUE(continue) CONTINUE(continue)>LOOP(x in xs):REVERSE IF(x)>BRANCH(x > 1) BRANCH(x > 1)>BREAK(break) IF(x)>LOOP(x in xs):REVERSE IF(x)>MIDDLE CONTINUE(continue)>MIDDLE LOOP(x in xs)>LOOP(True) MIDDLE>LOOP(True) BREAK(break)>LOOP(True) LOOP(True)>STATEMENT(pass) STATEMENT(pass)>LOOP(True):REVERSE LOOP(True)>RETURN(return 0) STATEMENT(pass)>RETURN(return 0)",
                 Rules("def f(xs):\n    for x in xs:\n        if x:\n            continue\n        elif x > 1:\n            break\n    while True:\n        pass\n    return 0\n", LANGUAGE_NAME.PYTHON));
-            Assert.Equal("BEGIN(f)>SWITCH(switch) SWITCH(switch)>BRANCH(case n > 1) BRANCH(case n > 1)>STATEMENT(n--) STATEMENT(n--)>MIDDLE SWITCH(switch)>MIDDLE MIDDLE>LOOP(n > 0) LOOP(n > 0)>STATEMENT(n--) STATEMENT(n--)>LOOP(n > 0):REVERSE LOOP(n > 0)>RETURN(return n)",
+            Assert.Equal("BEGIN(f)>SWITCH(switch) SWITCH(switch)>BRANCH(case n > 1) BRANCH(case n > 1)>STATEMENT(n--) STATEMENT(n--)>MIDDLE SWITCH(switch)>MIDDLE MIDDLE>LOOP(n > 0) LOOP(n > 0)>STATEMENT(n--) STATEMENT(n--)>LOOP(n > 0):REVERSE LOOP(n > 0)>RETURN(return n) STATEMENT(n--)>RETURN(return n)",
                 Rules("func f(n int) int {\n\tswitch {\n\tcase n > 1:\n\t\tn--\n\t}\n\tfor n > 0 {\n\t\tn--\n\t}\n\treturn n\n}\n", LANGUAGE_NAME.GO));
         }
     }

@@ -17,15 +17,35 @@ namespace CODINGRAPH.Tests
         }
 
         /// <summary>
-        /// Paints the panel once on a 1000 by 700 bitmap with the mouse at (x, y).
+        /// Paints the panel once on a 1000 by 700 bitmap with the mouse at (x, y), and returns it.
         /// </summary>
-        public static void Paint(float x, float y)
+        public static Bitmap Paint(float x, float y, bool movie = false)
         {
-            using (Bitmap bmp = new Bitmap(1000, 700))
+            Bitmap bmp = new Bitmap(1000, 700);
             using (Graphics g = Graphics.FromImage(bmp))
             {
-                CodePanel.Paint(g, new SizeF(1000, 700), new PointF(x, y), false);
+                CodePanel.Paint(g, new SizeF(1000, 700), new PointF(x, y), movie);
             }
+            return bmp;
+        }
+
+        /// <summary>
+        /// The first point, row by row in steps of 5, that the hovered function's chart finds in
+        /// one of its nodes.
+        /// </summary>
+        public static PointF Node()
+        {
+            for (int y = 0; y < 700; y += 5)
+            {
+                for (int x = 0; x < 1000; x += 5)
+                {
+                    if (CodePanel.Graph_MouseInNode(new PointF(x, y)))
+                    {
+                        return new PointF(x, y);
+                    }
+                }
+            }
+            throw new InvalidOperationException("no chart node is drawn");
         }
 
         public static Sourcecode Parse(string code, LANGUAGE_NAME language)

@@ -2,7 +2,9 @@
  * The flowchart part of Sourcecode. Graph_Building turns the body of a function block into a
  * control-flow graph of TupleNodes joined by TupleRules, in the form TupleGraph and Philson_Xu
  * read: node i has Id i, node 0 is BEGIN, every edge back to a loop is REVERSE, and flow that
- * runs off the end reaches END. Graph_Goto_Connection then joins each goto to its label.
+ * runs off the end reaches END. The last nodes of a loop body and its continues also flow on to
+ * what follows the loop, so every node lies on a forward route from BEGIN to an exit.
+ * Graph_Goto_Connection then joins each goto to its label.
  */
 using Legal.Graph;
 
@@ -12,13 +14,14 @@ namespace Legal.Compiler
     {
         /// <summary>
         /// Loop node of the innermost loop or switch being built (-1 for a switch), the direction
-        /// of a continue's rule to it, and the break nodes that leave it.
+        /// of a continue's rule to it, the break nodes that leave it and its continue nodes.
         /// </summary>
         private class GraphExit
         {
             public int Loop = -1;
             public TupleRuleType Back = TupleRuleType.REVERSE;
             public List<int> Breaks = new List<int>();
+            public List<int> Continues = new List<int>();
         }
 
         private Stack<GraphExit> graph_exits = new Stack<GraphExit>();
@@ -159,6 +162,7 @@ namespace Legal.Compiler
                 if (loop != null)
                 {
                     __graph_rule(g, n, loop.Loop, loop.Back);
+                    loop.Continues.Add(n);
                 }
                 return new List<int>();
             }
@@ -209,10 +213,13 @@ namespace Legal.Compiler
                 graph_exits.Push(exit);
                 List<int> outs = __graph_sequence(g, inner, new List<int> { loop });
                 graph_exits.Pop();
-                __graph_link(g, outs.Where(x => x != loop).ToList(), loop, TupleRuleType.REVERSE);
-                // Python's for … else and while … else run the else part when the loop ends.
+                List<int> ends = outs.Where(x => x != loop).ToList();
+                __graph_link(g, ends, loop, TupleRuleType.REVERSE);
+                // The body's ends and continues also flow on, as the loop does when it ends; Python's
+                // for … else and while … else run the else part then.
+                List<int> done = new List<int> { loop }.Concat(__graph_meet(g, ends.Concat(exit.Continues).ToList(), s.Right)).ToList();
                 Block? otherwise = s.Brothers.Find(x => x.Name == "else");
-                List<int> after = otherwise != null ? __graph_sequence(g, __body_of(otherwise), new List<int> { loop }) : new List<int> { loop };
+                List<int> after = otherwise != null ? __graph_sequence(g, __body_of(otherwise), done) : done;
                 return after.Concat(exit.Breaks).ToList();
             }
             if (w == "do")
