@@ -23,7 +23,7 @@ namespace CODINGRAPH
         };
 
         /// <summary>
-        /// Each entry becomes "label (patterns)|patterns|", for example "C (*.c,*.h)|*.c,*.h|", and
+        /// Each entry becomes "label (patterns)|patterns|", for example "C (*.c,*.h)|*.c;*.h|", and
         /// the final bar is cut off.
         /// </summary>
         public static string AsFilter()
@@ -32,7 +32,7 @@ namespace CODINGRAPH
             foreach (var s in items)
             {
                 var sp = s.Split(':');
-                sb.Append(sp[0] + " ("+sp[1]+ ")"+ "|"+sp[1]+"|");
+                sb.Append(sp[0] + " ("+sp[1]+ ")"+ "|"+sp[1].Replace(',', ';')+"|");
             }
             return sb.ToString().Substring(0, sb.Length - 1);
         }

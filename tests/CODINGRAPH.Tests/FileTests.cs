@@ -94,7 +94,7 @@ namespace CODINGRAPH.Tests
         {
             string filter = SupportExtentions.AsFilter();
 
-            Assert.StartsWith("All files (*.*)|*.*|C (*.c,*.h)|*.c,*.h|", filter);
+            Assert.StartsWith("All files (*.*)|*.*|C (*.c,*.h)|*.c;*.h|", filter);
             Assert.EndsWith("|Python (*.py)|*.py", filter);
             Assert.True(SupportExtentions.Valid(".CS"));
             Assert.True(SupportExtentions.Valid(".go"));

@@ -1,6 +1,7 @@
 /*
  * The main window's open path: a file named on the command line is loaded and painted, and an
- * unsupported extension or a missing path is refused with a message and nothing loaded.
+ * unsupported extension or a missing path is refused with a message and nothing loaded. Its wheel
+ * scrolls the code and, with Ctrl, sizes its font.
  */
 namespace CODINGRAPH.Tests
 {
@@ -43,6 +44,24 @@ namespace CODINGRAPH.Tests
                 form.DrawToBitmap(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
                 Assert.True(Panel.Source()!.Tokens.First(t => t.Buffer == "x").Location.Y > 0);
             }
+        }
+
+        [Fact]
+        public void Wheel_scrolls_the_code_and_ctrl_wheel_sizes_its_font()
+        {
+            CodePanel.Init("long.cs", "int F()\n{\n    return 1;\n}\n" + string.Concat(Enumerable.Range(0, 40).Select(i => "int x" + i + ";\n")));
+            Panel.Paint(985, 15);
+            Assert.True(CodePanel.Graph_Active());
+            CodePanel.Scroll(-240, 700);
+            Panel.Paint(985, 15);
+            Assert.False(CodePanel.Graph_Active());
+
+            Legal.Compiler.Token last = Panel.Source()!.Tokens.First(t => t.Buffer == "x39");
+            float y = last.Location.Y;
+            CodePanel.FontSize(0.1f);
+            Panel.Paint(985, 15);
+            CodePanel.FontSize(-0.1f / 1.1f);
+            Assert.True(last.Location.Y > y);
         }
 
         [Fact]
