@@ -67,11 +67,12 @@ namespace CODINGRAPH.Tests
         }
 
         [Fact]
-        public void Every_node_of_a_loop_lies_on_a_route_from_begin_to_an_exit()
+        public void Every_node_of_a_loop_or_a_finally_part_lies_on_a_route_from_begin_to_an_exit()
         {
             foreach ((string code, LANGUAGE_NAME language) in new[] {
                 ("function fizz(n) {\n    for (let i = 1; i <= n; i++) {\n        if (i % 15 == 0) {\n            out(\"FizzBuzz\");\n        } else if (i % 3 == 0) {\n            out(\"Fizz\");\n        } else {\n            out(i);\n        }\n    }\n}\n", LANGUAGE_NAME.JAVA_SCRIPT),
-                ("def f(xs):\n    for x in xs:\n        if x:\n            continue\n        x += 1\n    else:\n        x = 0\n    return x\n", LANGUAGE_NAME.PYTHON) })
+                ("def f(xs):\n    for x in xs:\n        if x:\n            continue\n        x += 1\n    else:\n        x = 0\n    return x\n", LANGUAGE_NAME.PYTHON),
+                ("int Read(string p)\n{\n    var f = Open(p);\n    try\n    {\n        return f.Read();\n    }\n    finally\n    {\n        f.Close();\n    }\n}\n", LANGUAGE_NAME.CSHARP) })
             {
                 Sourcecode src = Panel.Parse(code, language);
                 TupleGraph g = new TupleGraph();

@@ -3,7 +3,8 @@
  * control-flow graph of TupleNodes joined by TupleRules, in the form TupleGraph and Philson_Xu
  * read: node i has Id i, node 0 is BEGIN, every edge back to a loop is REVERSE, and flow that
  * runs off the end reaches END. The last nodes of a loop body and its continues also flow on to
- * what follows the loop, so every node lies on a forward route from BEGIN to an exit.
+ * what follows the loop, and a finally part after a try whose every part leaves is entered from
+ * the TRY node, so every node lies on a forward route from BEGIN to an exit.
  * Graph_Goto_Connection then joins each goto to its label.
  */
 using Legal.Graph;
@@ -294,6 +295,11 @@ namespace Legal.Compiler
                     }
                 }
                 outs = __graph_meet(g, outs, last);
+                if (fin != null && outs.Count == 0)
+                {
+                    // Every part leaves; the finally part still runs, entered from the try.
+                    outs.Add(node);
+                }
                 return fin != null ? __graph_sequence(g, __body_of(fin), outs) : outs;
             }
             // lock, using, checked, unchecked, fixed, with, and a lone else, catch or finally.
