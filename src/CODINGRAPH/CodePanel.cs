@@ -89,8 +89,8 @@ namespace CODINGRAPH
             {
                 float x = (float)(rn.NextDouble() * size.Width * 0.9 + size.Width * 0.1);
                 float y = (float)(rn.NextDouble() * size.Height);
-                Font font = new Font("Consolas", 12 + rn.Next(20));
-                SolidBrush brush = new SolidBrush(Color.FromArgb(8 + rn.Next(10), 128 + rn.Next(128), 128 + rn.Next(128), 128 + rn.Next(128)));
+                using Font font = new Font("Consolas", 12 + rn.Next(20));
+                using SolidBrush brush = new SolidBrush(Color.FromArgb(8 + rn.Next(10), 128 + rn.Next(128), 128 + rn.Next(128), 128 + rn.Next(128)));
                 g.DrawString("CODINGRAPH", font, brush, x, y);
             }
         }
@@ -739,7 +739,7 @@ namespace CODINGRAPH
         /// </summary>
         private static void __draw_grid_lines(Graphics g, SizeF size)
         {
-            Pen pen = new Pen(Color.FromArgb(32, 128, 255, 128), .5f);
+            using Pen pen = new Pen(Color.FromArgb(32, 128, 255, 128), .5f);
             for(int i = 1; i < 10; i++)
             {
                 float x = (float)(size.Width * i / 10);
@@ -769,6 +769,10 @@ namespace CODINGRAPH
                     i--;
                     continue;
                 }
+                // The colours of the previous layout are released before they are replaced.
+                var_link_pen[i]?.Dispose();
+                var_box_pen[i]?.Dispose();
+                var_box_brush[i]?.Dispose();
                 var_link_pen[i] = new Pen(Color.FromArgb(trans, r, g, b));
                 var_box_pen[i] = new Pen(Color.FromArgb(back, r, g, b));
                 var_box_brush[i] = new SolidBrush(Color.FromArgb(back, Math.Max(32, r-32), Math.Max(32, g-32), Math.Max(32, b-32)));
@@ -819,7 +823,7 @@ namespace CODINGRAPH
                 }
                 else
                 {
-                    Font ft = new Font(font.FontFamily, (float)(font_size * (var_box_width - padding_left) / temp.Width));
+                    using Font ft = new Font(font.FontFamily, (float)(font_size * (var_box_width - padding_left) / temp.Width));
                     temp = g.MeasureString(vx.Buffer, ft);
                     g.DrawString(vx.Buffer, ft, var_string_brush, rs.Left + padding_left / 4, rs.Top + (line_height * 0.8f - temp.Height) / 2);
                 }
@@ -1125,6 +1129,7 @@ namespace CODINGRAPH
         public static void FontSize(float delta)
         {
             font_size += font_size * delta;
+            font?.Dispose();
             font = new Font("Consolas", font_size);
             using (Bitmap bmp = new Bitmap(100, 20))
             {

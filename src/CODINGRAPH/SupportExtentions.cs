@@ -38,15 +38,15 @@ namespace CODINGRAPH
         }
 
         /// <summary>
-        /// Lower-cases ext, prefixes "*" and looks for it as a substring of each pattern list. So
-        /// ".CS" matches "*.cs", and ".h" also matches inside "*.hpp".
+        /// Lower-cases ext, prefixes "*" and looks for it among the patterns of each list. So ".CS"
+        /// matches "*.cs", while ".c" does not match "*.cs" and an empty extension matches nothing.
         /// </summary>
         public static bool Valid(string ext)
         {
             foreach (var s in items)
             {
                 var sp = s.Split(':');
-                if (sp[1].Contains("*"+ext.ToLower()))
+                if (sp[1].Split(',').Contains("*"+ext.ToLower()))
                     return true;
             }
             return false;
