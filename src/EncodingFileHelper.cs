@@ -32,8 +32,8 @@ public static class EncodingFileHelper
     }
 
     /// <summary>
-    /// Opens the file only to read its first two bytes. A file shorter than two bytes makes the
-    /// buffer index throw, and the catch rethrows that as a bare message.
+    /// Opens the file only to read its first two bytes. A file shorter than two bytes goes to the
+    /// GB2312 test, which reports an empty file as not GB2312.
     /// </summary>
     public static Encoding GetFileEncodeType(string filename)
     {
@@ -48,7 +48,7 @@ public static class EncodingFileHelper
                     // Only a first byte of 0xEF or higher is compared against the UTF-8, UTF-16
                     // big-endian and UTF-16 little-endian byte order marks. A lower first byte
                     // goes to the GB2312 test instead.
-                    if (buffer[0] >= 0xef)
+                    if (buffer.Length == 2 && buffer[0] >= 0xef)
                     {
                         if (buffer[0] == 0xEF && buffer[1] == 0xBB)
                         {
@@ -90,17 +90,20 @@ public static class EncodingFileHelper
     }
 
     /// <summary>
-    /// Returns "UNIX" as soon as a 0x0D byte is followed by anything other than 0x0A, and otherwise
-    /// "PC". The last byte is never tested as a 0x0D, and an empty file gives "PC".
+    /// Returns "UNIX" as soon as a 0x0A byte follows anything other than 0x0D, or a 0x0D byte is
+    /// followed by anything other than 0x0A, and otherwise "PC". The last byte is never tested as
+    /// a 0x0D, and an empty file gives "PC".
     /// </summary>
     public static string PC_UNIX_CRLF(string filename)
     {
         try
         {
             var buffer = File.ReadAllBytes(filename);
+            if (buffer.Length > 0 && buffer[0] == 0x0A) return "UNIX";
             for (int ii = 0; ii < buffer.Length - 1; ii++)
             {
                 if (buffer[ii] == 0x0D && buffer[ii + 1] != 0x0A) return "UNIX";
+                if (buffer[ii] != 0x0D && buffer[ii + 1] == 0x0A) return "UNIX";
             }
             return "PC";
         }
@@ -127,7 +130,12 @@ public static class EncodingFileHelper
                     if (ii + 1 == buffer.Length || buffer[ii + 1] != 0x0A) data.Add(0x0A);
                 }
                 else
+                {
+                    // A 0x0A that no 0x0D precedes gets one put before it, so "a\nb" becomes
+                    // "a\r\nb".
+                    if (buffer[ii] == 0x0A && (ii == 0 || buffer[ii - 1] != 0x0D)) data.Add(0x0D);
                     data.Add(buffer[ii]);
+                }
             }
             File.WriteAllBytes(filename, data.ToArray());
         }
@@ -167,9 +175,9 @@ public static class EncodingFileHelper
     }
 
     /// <summary>
-    /// Returns false only when UTF-8 decoding gives more characters than ASCII decoding, or the
-    /// same count where that count plus ascii1 equals the byte length. Every other buffer is
-    /// reported as GB2312.
+    /// Returns false when UTF-8 decoding gives more characters than ASCII decoding, or when the
+    /// text UTF-8 decodes encodes back to as many bytes as the buffer holds, so the buffer is whole
+    /// UTF-8 (plain ASCII included). Every other buffer is reported as GB2312.
     /// </summary>
     private static bool IS_GB2312_CODEC(byte[] buffer)
     {
@@ -183,7 +191,7 @@ public static class EncodingFileHelper
         {
             return false;
         }
-        else if (len2 == len1 && len2 + ascii1 == buffer.Length)
+        else if (Encoding.UTF8.GetByteCount(Encoding.UTF8.GetString(buffer)) == buffer.Length)
         {
             return false;
         }

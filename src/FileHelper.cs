@@ -163,11 +163,11 @@ public static class FileHelper
             {
                 return "UTF-8 + BOM";
             }
-            else if (buffer[0] == 0xFE && buffer[1] == 0xFF && buffer[2] == 0x00)
+            else if (buffer[0] == 0xFE && buffer[1] == 0xFF)
             {
                 return "BigEndianUnicode";
             }
-            else if (buffer[0] == 0xFF && buffer[1] == 0xFE && buffer[2] == 0x41)
+            else if (buffer[0] == 0xFF && buffer[1] == 0xFE)
             {
                 return "Unicode";
             }
@@ -251,11 +251,11 @@ public static class FileHelper
             {
                 return Encoding.UTF8;
             }
-            else if (buffer[0] == 0xFE && buffer[1] == 0xFF && buffer[2] == 0x00)
+            else if (buffer[0] == 0xFE && buffer[1] == 0xFF)
             {
                 return Encoding.BigEndianUnicode;
             }
-            else if (buffer[0] == 0xFF && buffer[1] == 0xFE && buffer[2] == 0x41)
+            else if (buffer[0] == 0xFF && buffer[1] == 0xFE)
             {
                 return Encoding.Unicode;
             }
@@ -273,11 +273,10 @@ public static class FileHelper
     }
 
     /// <summary>
-    /// Removes every occurrence of the extension text from the name, not only the last one, so
-    /// "a.b.b" gives "a".
+    /// Cuts the extension off the end of the name only, so "a.b.b" gives "a.b".
     /// </summary>
     public static string Purename(FileInfo fx)
-        => fx.Name.Replace(fx.Extension, "");
+        => fx.Name.Substring(0, fx.Name.Length - fx.Extension.Length);
 
     public static string FileEscape(string filename)
     {

@@ -33,6 +33,7 @@ namespace CODINGRAPH.Tests
             string plain = Write("plain.cs", Encoding.UTF8.GetBytes("int 数 = 1;"));
             string bom = Write("bom.cs", Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes("int x = 2;")).ToArray());
             string wide = Write("wide.cs", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("A = 3;")).ToArray());
+            string wider = Write("wider.cs", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("x = 4;")).ToArray());
 
             Assert.Equal("UTF-8", FileHelper.GetFileEncodingName(new FileInfo(plain)));
             Assert.Equal("int 数 = 1;", File.ReadAllText(plain, FileHelper.GetFileEncoding(new FileInfo(plain))));
@@ -41,6 +42,10 @@ namespace CODINGRAPH.Tests
             Assert.Equal("Unicode", FileHelper.GetFileEncodingName(new FileInfo(wide)));
             Assert.Equal(Encoding.Unicode, FileHelper.GetFileEncoding(new FileInfo(wide)));
             Assert.Equal("A = 3;", EncodingFileHelper.Load(wide));
+            Assert.Equal("Unicode", FileHelper.GetFileEncodingName(new FileInfo(wider)));
+            Assert.Equal(Encoding.Unicode, FileHelper.GetFileEncoding(new FileInfo(wider)));
+            Assert.Equal("int 数 = 1;", EncodingFileHelper.Load(plain));
+            Assert.Equal("", EncodingFileHelper.Load(Write("empty.cs", new byte[0])));
         }
 
         [Fact]
@@ -56,14 +61,18 @@ namespace CODINGRAPH.Tests
         }
 
         [Fact]
-        public void Lone_carriage_returns_are_found_and_converted()
+        public void Unix_line_feeds_and_lone_carriage_returns_are_found_and_converted()
         {
             string path = Write("lines.cs", Encoding.ASCII.GetBytes("a\rb\r\nc\r"));
+            string unix = Write("unix.cs", Encoding.ASCII.GetBytes("\na\nb\r\n"));
 
             Assert.Equal("UNIX", EncodingFileHelper.PC_UNIX_CRLF(path));
             EncodingFileHelper.UNIX_TO_PC(path);
             Assert.Equal("a\r\nb\r\nc\r\n", File.ReadAllText(path));
             Assert.Equal("PC", EncodingFileHelper.PC_UNIX_CRLF(path));
+            Assert.Equal("UNIX", EncodingFileHelper.PC_UNIX_CRLF(unix));
+            EncodingFileHelper.UNIX_TO_PC(unix);
+            Assert.Equal("\r\na\r\nb\r\n", File.ReadAllText(unix));
         }
 
         [Fact]
