@@ -40,6 +40,9 @@ namespace CODINGRAPH.Tests
             src = Panel.Parse("#ifndef M\n#define M\n#endif\n#ifdef M\ny1;\n#endif\n#if defined(M) && 0\ny2;\n#endif\n#if X\n#if 1\ny3;\n#endif\n#endif\n", LANGUAGE_NAME.C);
             Assert.Equal(new[] { false, true, true }, new[] { "y1", "y2", "y3" }.Select(x => Find(src, x).Type == TokenType.UNUSED));
             Assert.Equal(TokenType.UNUSED, Find(src, "#if 1").Type);
+
+            // Conditions written as in source, with A defined.
+            Assert.Equal(new[] { true, false, true, true, false }, new[] { "A || B", "!A", "(B)||(A)", "((A))", "A && (B || !A)" }.Select(c => StateCompiler.Execute(new List<string> { "A" }, new List<string>(), c)));
         }
 
         [Fact]

@@ -20,6 +20,8 @@ namespace CODINGRAPH.Tests
             Assert.Same(tokens[0], tokens[1].Last);
             Token begin = tokens.First(t => t.Type == TokenType.STRING_INSERT_BEGIN);
             Assert.Same(tokens.First(t => t.Type == TokenType.STRING_INSERT_END), begin.Brother);
+            Assert.Equal("x,=,a,/,b,/,c,-,v,[,i,-,1,],;", string.Join(",", new TokenParser().Scan("x = a / b / c - v[i-1];").Where(t => t.Type != TokenType.SPACE).Select(t => t.Buffer)));
+            Assert.Equal("x,=,a,/,/,2", string.Join(",", new TokenParser().Scan("x = a // 2", LANGUAGE_NAME.PYTHON).Where(t => t.Type != TokenType.SPACE).Select(t => t.Buffer)));
         }
 
         [Fact]

@@ -2,7 +2,8 @@
  * Decides whether a preprocessor condition holds for the defined symbols. Execute rewrites the
  * condition text into a string of 't' and 'f' symbols and operator characters, and
  * ParseBoolExpression then reduces that string on a stack. Execute has to run first, because the
- * evaluator only handles single characters such as t, f, !, &, |, parentheses and commas.
+ * evaluator only handles single characters such as t, f, !, &, |, parentheses, commas and blanks.
+ * The condition may be written as in source, such as "A || !B", or in the prefix form "|(A,!(B))".
  */
 using System.Collections.Generic;
 
@@ -39,9 +40,10 @@ namespace Legal.Compiler
             }
 
             state = nt.ToString().Trim();
-            // One pair of outer parentheses is stripped. For example, "(A)" with A defined becomes
-            // "t", and the evaluator then returns that single character straight from the stack.
-            if (state.StartsWith("(") && state.EndsWith(")"))
+            // One pair of outer parentheses is stripped when the first one closes only at the end.
+            // For example, "(A)" with A defined becomes "t", and the evaluator then returns that
+            // single character straight from the stack; "(A)||(B)" is left whole.
+            if (state.StartsWith("(") && state.EndsWith(")") && state.IndexOf(')') == state.Length - 1)
                 state = state.Substring(1, state.Length - 2);
             return ParseBoolExpression(state);
         }
@@ -54,45 +56,81 @@ namespace Legal.Compiler
          */
         private static bool ParseBoolExpression(string expression)
         {
-            // Each group is read as an operator character written just before '('. For example,
-            // "|(f,t)" pushes | ( f t; at ')' it pops t and f, giving one true and one false, then
-            // pops '(' and '|' and pushes 't'. The final top of the stack is the result.
+            // A prefix group is read as an operator character written just before '('. For
+            // example, "|(f,t)" pushes | ( f , t; at ')' it pops t and f, giving one true and one
+            // false, then pops '(' and '|' and pushes 't'. In source form an operand folds at once
+            // into a '!' or an '&' written before it, so "t|f&!t" becomes t | f, and what is left
+            // between parentheses or at the end is joined by '|'. The result is true when a 't'
+            // is left on the stack.
             Stack<char> stack = new Stack<char>();
             int M = expression.Length;
 
             for (int i = 0; i < M; i++)
             {
                 char v = expression[i];
-                if (v == ',') continue;
+                if (char.IsWhiteSpace(v)) continue;
                 if (v != ')') stack.Push(v);
                 else
                 {
-                    // Any popped character other than 't' counts as false.
+                    // Any popped character other than 't', ',' and '|' counts as false.
                     int OCount = 0, FCount = 0; //TRUE和false计数器
                     while (stack.Peek() != '(')
                     {
-                        if (stack.Pop() == 't') OCount++;
-                        else FCount++;
+                        char c = stack.Pop();
+                        if (c == 't') OCount++;
+                        else if (c != ',' && c != '|') FCount++;
                     }
                     stack.Pop();
-                    // '!' gives true only when exactly one false operand was inside its
-                    // parentheses. '&' needs no false operand. '|' needs at least one true
-                    // operand.
-                    switch (stack.Pop())
+                    // '!' gives true only when no true operand was inside its parentheses. '&'
+                    // needs no false operand. '|' needs at least one true operand. Parentheses
+                    // with no prefix operator before them, or after an operand, are a plain group
+                    // and give whether a true operand was inside.
+                    char op = stack.Count > 0 ? stack.Peek() : ' ';
+                    if (op != '!' && (op != '&' && op != '|' || stack.Count > 1 && "tf".Contains(stack.ElementAt(1))))
+                    {
+                        op = ' ';
+                    }
+                    else
+                    {
+                        stack.Pop();
+                    }
+                    switch (op)
                     {
                         case '!':
-                            stack.Push(FCount == 1 ? 't' : 'f');
+                            stack.Push(OCount == 0 ? 't' : 'f');
                             break;
                         case '&':
                             stack.Push((FCount == 0) ? 't' : 'f');
                             break;
                         case '|':
+                        case ' ':
                             stack.Push((OCount > 0) ? 't' : 'f');
                             break;
                     }
                 }
+                // An operand on top folds into a '!' just before it, then into an '&' with the
+                // operand before that.
+                while (stack.Count > 1 && (stack.Peek() == 't' || stack.Peek() == 'f'))
+                {
+                    char b = stack.Pop();
+                    if (stack.Peek() == '!')
+                    {
+                        stack.Pop();
+                        stack.Push(b == 't' ? 'f' : 't');
+                    }
+                    else if (stack.Peek() == '&' && stack.Count > 1 && "tf".Contains(stack.ElementAt(1)))
+                    {
+                        stack.Pop();
+                        stack.Push(stack.Pop() == 't' && b == 't' ? 't' : 'f');
+                    }
+                    else
+                    {
+                        stack.Push(b);
+                        break;
+                    }
+                }
             }
-            return stack.Pop() == 't';
+            return stack.Contains('t');
         }
     }
 }

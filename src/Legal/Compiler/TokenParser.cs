@@ -75,17 +75,17 @@ namespace Legal.Compiler
 				try
 				{
 					string s1 = this.Content.Substring(position, 1);
-					// When position is within two (for s2) or three (for s3) characters of the
-					// end, the look-ahead falls back to the shorter string, so tests such as s2 ==
-					// "//" just fail there instead of throwing.
-					string s2 = position < this.Content.Length - 2 ? this.Content.Substring(position, 2) : s1;
-					string s3 = position < this.Content.Length - 3 ? this.Content.Substring(position, 3) : s2;
+					// When fewer than two (for s2) or three (for s3) characters remain, the
+					// look-ahead falls back to the shorter string, so tests such as s2 == "//"
+					// just fail there instead of throwing.
+					string s2 = position < this.Content.Length - 1 ? this.Content.Substring(position, 2) : s1;
+					string s3 = position < this.Content.Length - 2 ? this.Content.Substring(position, 3) : s2;
 
 					// 新节点：空白
-					if (s1 == "\a" || s1 == "\b" || s1 == "\f" || s1 == "\t" || s1 == "\v")
+					if (s1 == "\a" || s1 == "\b" || s1 == "\f" || s1 == "\v")
 					{
 						// These control characters are skipped with no token, and the word buffer
-						// is not flushed.
+						// is not flushed. A tab is white space like a blank and is read below.
 						position++;
 						col++;
 						continue;
@@ -136,7 +136,8 @@ namespace Legal.Compiler
 					if (s1 == "/")
 					{
 						__scan_dump_buf(ref alpha);
-						if (s2 == "/*" || s2 == "//" || s3 == "///")
+						// Python has no slash comments: there "//" divides.
+						if ((s2 == "/*" || s2 == "//" || s3 == "///") && this.Language != LANGUAGE_NAME.PYTHON)
 						{
 							__scan_comment(s1, ref position, ref alpha);
 						}
@@ -149,11 +150,12 @@ namespace Legal.Compiler
 						}
 						else
 						{
-							// Any other slash is tried first as a /.../ literal. __scan_regex
-							// restores position and returns false when no second slash comes
-							// before a line break or ";", and only then is the slash emitted as an
-							// operator; for example, "a / b;" gives an operator.
-							if (__scan_regex(s1, ref position, ref col) == false)
+							// A slash after a name, a number or a closing bracket divides. Any
+							// other slash is tried first as a /.../ literal. __scan_regex restores
+							// position and returns false when no second slash comes before a line
+							// break or ";", and only then is the slash emitted as an operator; for
+							// example, "a / b / c;" gives two operators.
+							if (__scan_after_operand() || __scan_regex(s1, ref position, ref col) == false)
 							{
 								__scan_new_node(s1, TokenType.OPERATOR);
 								position += 1;
@@ -209,6 +211,7 @@ namespace Legal.Compiler
 						// character literal.
 						if (s3 == "'''")
 						{
+							__scan_dump_buf(ref alpha);
 							__scan_original_string(s3, ref position);
 							line++;
 							col = 0;
@@ -226,6 +229,7 @@ namespace Legal.Compiler
 					if (s1 == "`")
 					{
 						// A backtick string runs to the next backtick.
+						__scan_dump_buf(ref alpha);
 						__scan_original_string(s1, ref position);
 						line++;
 						col = 0;
@@ -282,7 +286,9 @@ namespace Legal.Compiler
 					__scan_dump_buf(ref alpha);
 
 					// 新节点：数字
-					if (__scan_digital(s1, ref position))
+					// After a name, a number or a closing bracket a sign is a binary operator, so
+					// "i-1" keeps its minus.
+					if (!__scan_after_operand() && __scan_digital(s1, ref position))
 					{
 						col += Tokens.Last().Buffer.Length;
 						continue;
@@ -339,7 +345,7 @@ namespace Legal.Compiler
 			//
 			//  单行注释：// 此处到末
 			//
-			if ((i < this.Content.Length - 2 && this.Content.Substring(i, 2) == "//") || (i < this.Content.Length - 3 && this.Content.Substring(i, 3) == "///"))
+			if ((i < this.Content.Length - 1 && this.Content.Substring(i, 2) == "//") || (i < this.Content.Length - 3 && this.Content.Substring(i, 3) == "///"))
 			{
 				// A line comment includes its slashes and stops before the line break.
 				buf = __scan_to_line_end(ref i);
@@ -357,7 +363,7 @@ namespace Legal.Compiler
 				i += 2;
 				s = this.Content.Substring(i, 1);
 				var count = 1;
-				while (i < this.Content.Length - 2)
+				while (i < this.Content.Length - 1)
 				{
 					// 检查块注释内的块注释
 					if (this.Content.Substring(i, 2) == "/*")
@@ -365,7 +371,7 @@ namespace Legal.Compiler
 						buf += "/*";
 						i += 2;
 						count++;
-						s = this.Content.Substring(i, 1);
+						s = i < this.Content.Length ? this.Content.Substring(i, 1) : "";
 						continue;
 					}
 
@@ -375,7 +381,8 @@ namespace Legal.Compiler
 						count--;
 						i += 2;
 						buf += "*/";
-						s = this.Content.Substring(i, 1);
+						// The closing marker may be the last two characters of the file.
+						s = i < this.Content.Length ? this.Content.Substring(i, 1) : "";
 
 						// 不是结尾则继续
 						if (count > 0)
@@ -555,6 +562,23 @@ namespace Legal.Compiler
 				i += 1;
 				return;
 			}
+		}
+
+		/// <summary>
+		/// True when the last token that is not a blank is a name, a number or a closing bracket,
+		/// so that a slash or a sign after it is a binary operator.
+		/// </summary>
+		private bool __scan_after_operand()
+		{
+			for (int j = this.Tokens.Count - 1; j >= 0; j--)
+			{
+				Token t = this.Tokens[j];
+				if (t.Type != TokenType.SPACE)
+				{
+					return t.Type == TokenType.ALPHA || t.Type == TokenType.DIGITAL || t.Buffer == ")" || t.Buffer == "]";
+				}
+			}
+			return false;
 		}
 
 		/// <summary>

@@ -32,7 +32,8 @@ namespace Legal.Compiler
             if (key[index].Count == 0)
             {
                 // Slot 0 is the union: every non-empty string is split on commas and trimmed, and
-                // each word is added once, in first-seen order.
+                // each word is added once, in first-seen order. Each language's words also fill
+                // its own slot, once each.
                 if (index == 0)
                 {
                     for (int ii = 0; ii < ctx.Length; ii++)
@@ -50,7 +51,7 @@ namespace Legal.Compiler
                                         key[0].Add(k);
                                     }
 
-                                    if (ii > 0 && key[ii].Count == 0)
+                                    if (ii > 0)
                                     {
                                         if (!key[ii].Contains(k))
                                         {
@@ -330,7 +331,7 @@ namespace Legal.Compiler
             "", /// 顶层
             "double,Double,float,Single,decimal,Decimal,sbyte,SByte,byte,Byte,short," +
             "Int16,ushort,UInt16,int,Int32,uint,UInt32,long,Int64,ulong,UInt64,nint," +
-            "IntPtr,unint,UIntPtr," +
+            "IntPtr,nuint,UIntPtr," +
             "bool,Boolean,string,String,char,Char,object,Object,var,void,dynamic,false,true,null,", /// Csharp
             "char,unsigned,signed,int,short,long,float,double,double,byte,bool,void,NULL,",  /// c
             "char,unsigned,signed,int,short,long,float,double,double,byte,bool,void,NULL,wchar_t,bool,string,void,false,true,null,typename,", /// cpp
