@@ -84,6 +84,28 @@ namespace CODINGRAPH.Tests
         }
 
         [Fact]
+        public void Hit_distance_routing_at_the_border_and_a_dead_end_meeting_node()
+        {
+            Assert.Equal(5, Point2D.DistanceToCapsule(new Point2D(0, 0), new Point2D(10, 0), new Point2D(0, 5), out int end));
+            Assert.Equal(1, end);
+            Assert.Empty(Legal.AI.Algorithm.AStar.Execute(new int[5, 5], 0, 4, 2, 0, 1));
+
+            // Two statements meet at a MIDDLE node that leads nowhere: it stays, with its rules.
+            TupleGraph g = new TupleGraph();
+            foreach (string content in new[] { "F", "a();", "b();", "" })
+            {
+                g.Nodes.Add(new TupleNode { Id = g.Nodes.Count, Content = content });
+            }
+            foreach ((int from, int to) in new[] { (0, 1), (0, 2), (1, 3), (2, 3) })
+            {
+                g.Rules.Add(new TupleRule { From = from, To = to });
+            }
+            g.Optimization();
+            Assert.Equal(4, g.Nodes.Count);
+            Assert.Equal(new[] { 3, 3 }, g.Rules.Skip(2).Select(r => r.To));
+        }
+
+        [Fact]
         public void Functions_over_32_nodes_get_no_chart()
         {
             CodePanel.Init("big.cs", "void F()\n{\n" + string.Concat(Enumerable.Range(0, 40).Select(i => "    x" + i + "();\n")) + "}\n");

@@ -955,6 +955,8 @@ public class Philson_Xu
                   locations[i].X += (locations[i].X > locations[0].X) ? 1 : -1;
                   if (locations[i].X < 0 || locations[i].X >= grid.GetLength(1))
                   {
+                     // Off the edge, the node is kept in the edge column it reached.
+                     locations[i].X = Math.Max(0, Math.Min(locations[i].X, grid.GetLength(1) - 1));
                      break;
                   }
                }

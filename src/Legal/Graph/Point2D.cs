@@ -175,11 +175,11 @@ namespace Legal.Graph
             Point2D fp = FootPoint(coef, p);
             double dx = fp.X - p1.X;
             double dy = fp.Y - p1.Y;
-            // When the foot point coincides with p1, the result is r=1 and distance 0.
+            // When the foot point coincides with p1, the result is r=1 and the distance to p1.
             if (Math.Abs(dx) < float.Epsilon && Math.Abs(dy) < float.Epsilon)
             {
                 r = 1;
-                return 0;
+                return d1;
             }
             r = 0;
             // pow is the foot point's fraction along p1→p2, read from X when dx is non-zero and

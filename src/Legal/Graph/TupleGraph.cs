@@ -191,12 +191,14 @@ namespace Legal.Graph
 			int y0 = 0;
 			int height = (int)(size.Height);
 
-			// Layout runs only once; with fewer than two nodes nothing is drawn.
+			// Layout runs only once; with fewer than two nodes nothing is drawn, and points is
+			// emptied again so that a later call lays out the nodes it then holds.
 			if (points.Count == 0)
 			{
 				points = GetNodes();
 				if (points.Count < 2)
 				{
+					points.Clear();
 					return;
 				}
 
@@ -377,13 +379,13 @@ namespace Legal.Graph
 			int sc = 0;
 			int y = start_y;
 
-			var node_font_all = new Font("Consolas", 9);
-			var node_font_current = new Font("Consolas", 11);
-			var node_font_new = new Font("Consolas", 15);
+			using var node_font_all = new Font("Consolas", 9);
+			using var node_font_current = new Font("Consolas", 11);
+			using var node_font_new = new Font("Consolas", 15);
 
-			var node_font_brush_all = new SolidBrush(Color.FromArgb(128, 0x7A, 0xC0, 0xC0));
-			var node_font_brush_current = new SolidBrush(Color.FromArgb(128, 0x80, 0, 0));
-			var node_font_brush_new = new SolidBrush(Color.FromArgb(128, 255, 0, 0));
+			using var node_font_brush_all = new SolidBrush(Color.FromArgb(128, 0x7A, 0xC0, 0xC0));
+			using var node_font_brush_current = new SolidBrush(Color.FromArgb(128, 0x80, 0, 0));
+			using var node_font_brush_new = new SolidBrush(Color.FromArgb(128, 255, 0, 0));
 
 			for (int i = 0; i < steps.Count; i++)
 			{
@@ -397,7 +399,7 @@ namespace Legal.Graph
 				g.DrawString(
 					"PATH: " + $"{i:D3}",
 					node_font,
-					new SolidBrush(Color.White),
+					Brushes.White,
 					size.Width - size.Width / 10,
 					y);
 				y += 20;
@@ -571,9 +573,9 @@ namespace Legal.Graph
 			// A rhombus 6·rad wide and 2·rad tall around points[Id], which is 150×50 with the
 			// default rad of 25. The side vertices are nudged by 1 in y, and the label is clipped
 			// to the bounding rectangle passed to AddHotCircle.
-			Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
 			PointF center = new((float)points[node.Id].X, (float)points[node.Id].Y);
 
@@ -603,9 +605,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_switch(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
 			// Circle
 			RectangleF rectf = new(
@@ -630,9 +632,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_condition(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 0, 0, 200), 1.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 0, 0, 200), 1.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 100, 100, 255));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
 			// Circle
 			RectangleF rectf = new(
@@ -657,9 +659,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_begin(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 0, 128, 0));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 200, 200, 0));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 0, 128, 0));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 200, 200, 0));
 
 			// Circle
 			RectangleF rectf = new(
@@ -686,8 +688,8 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_middle(Graphics g, TupleNode node, int _alpha, float rad = 5.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 128, 128, 128), 1);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 192, 192, 192));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 128, 128, 128), 1);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 192, 192, 192));
 
 			// Circle
 			RectangleF rectf = new(
@@ -709,9 +711,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_end(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 128, 0, 0));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 200, 200, 0));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 128, 0, 0));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 200, 200, 0));
 
 			// Circle
 			RectangleF rectf = new(
@@ -739,9 +741,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_statement(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 120, 120, 120), 1);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 195, 195, 195));
-			SolidBrush brush_text = new(Color.FromArgb(32, 32, 32));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 120, 120, 120), 1);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 195, 195, 195));
+			using SolidBrush brush_text = new(Color.FromArgb(32, 32, 32));
 
 			RectangleF rectf = new(
 				(float)points[node.Id].X - rad * 3.0F,
@@ -788,9 +790,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_for(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 255, 100, 255));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 255, 100, 255));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
 			PointF center = new((float)points[node.Id].X, (float)points[node.Id].Y);
 
@@ -825,9 +827,9 @@ namespace Legal.Graph
 		/// </summary>
 		private void __draw_try(Graphics g, TupleNode node, int _alpha, float rad = 25.0F)
 		{
-			Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
-			SolidBrush brush_back = new(Color.FromArgb(_alpha, 255, 255, 0));
-			SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
+			using Pen pen_border = new(Color.FromArgb(_alpha, 255, 255, 255), 2.0F);
+			using SolidBrush brush_back = new(Color.FromArgb(_alpha, 255, 255, 0));
+			using SolidBrush brush_text = new(Color.FromArgb(_alpha, 255, 255, 255));
 
 			RectangleF rectf = new(
 				(float)points[node.Id].X - rad,
@@ -1441,12 +1443,13 @@ namespace Legal.Graph
 			}
 
 			// Starts at 1, so the entry node 0 is never removed. A node with no rules, or with
-			// exactly two and empty Content, is removed, and i-- revisits the slot that now holds
-			// the next node.
+			// exactly two and empty Content where one rule comes in and the other goes out, is
+			// removed, and i-- revisits the slot that now holds the next node.
 			for (int i = 1; i < Nodes.Count; i++)
 			{
 				int rc = __node_connect_number(Nodes[i].Number);
-				if (rc == 0 || (rc == 2 && Nodes[i].Content.Length == 0))
+				int number = Nodes[i].Number;
+				if (rc == 0 || (rc == 2 && Nodes[i].Content.Length == 0 && Rules.Exists(r => r.FromNumber == number) && Rules.Exists(r => r.ToNumber == number)))
 				{
 					_weld_rule(Nodes[i].Number);
 					Nodes.RemoveAt(i);

@@ -139,13 +139,13 @@ namespace Legal.AI.Algorithm
                 if ((directionFreedom & ADIR_WEST) != 0 && p.X > 0)
                     AddToOpenList(new Point(p.X - 1, p.Y), ps); //左
 
-                if ((directionFreedom & ADIR_EAST) != 0 && p.X < maxcol)
+                if ((directionFreedom & ADIR_EAST) != 0 && p.X < maxcol - 1)
                     AddToOpenList(new Point(p.X + 1, p.Y), ps); //右
 
                 if ((directionFreedom & ADIR_NORTH) != 0 && p.Y > 0)
                     AddToOpenList(new Point(p.X, p.Y - 1), ps); //上
 
-                if ((directionFreedom & ADIR_SOUTH) != 0 && p.Y < maxrow)
+                if ((directionFreedom & ADIR_SOUTH) != 0 && p.Y < maxrow - 1)
                     AddToOpenList(new Point(p.X, p.Y + 1), ps); //下
 
                 if ((directionFreedom & ADIR_NW) != 0 && p.X > 0 && p.Y > 0)
