@@ -1,6 +1,7 @@
 /*
- * Sourcecode's tokens and block tree: the file CodePanel opens, preprocessor branches, the block
- * tree of C#, Python and Go, and braces that are not blocks.
+ * Sourcecode's tokens and block tree: the file CodePanel opens, the hovered function's variable
+ * links, preprocessor branches and their conditions, the block tree of C#, Python and Go, and
+ * braces that are not blocks.
  */
 using Legal.Compiler;
 
@@ -26,6 +27,24 @@ namespace CODINGRAPH.Tests
             Assert.True(CodePanel.Graph_Active());
             Panel.Paint(985, 690);
             Assert.False(CodePanel.Graph_Active());
+        }
+
+        [Fact]
+        public void Hovered_function_links_its_variables_to_their_uses_but_not_to_members()
+        {
+            CodePanel.Init("vars.cs", "int F(int a)\n{\n    int x = a;\n    return other.a;\n}\n");
+            Bitmap bmp = Panel.Paint(985, 15);
+
+            // A link ends in a short drop onto the top centre of the use; the panel draws text 110
+            // right of and 10 below its layout positions.
+            int __drop(Token t)
+            {
+                int x = (int)(t.Location.X + 110 + t.Size.Width / 2), y = (int)(t.Location.Y + 10);
+                return Enumerable.Range(y - 5, 4).Count(v => Enumerable.Range(x - 1, 3).Any(u => bmp.GetPixel(u, v) != bmp.GetPixel(x - 4, v)));
+            }
+            Sourcecode src = Panel.Source()!;
+            Assert.True(__drop(Find(src, "a", 1)) > 0);
+            Assert.Equal(0, __drop(Find(src, "a", 2)));
         }
 
         [Fact]
