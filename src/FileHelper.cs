@@ -309,11 +309,11 @@ public static class FileHelper
 
     public static string FileSize(long length)
     {
-        long five = 1048576;
+        long mb = 1048576;
         // Below 1 MiB the size is shown in KB, below 1 GiB in MB, below 1 TiB in GB, and otherwise
         // in TB, always with two decimals. For example, 1536 gives "1.50 KB", 500 gives "0.49 KB"
         // and 5242880 gives "5.00 MB".
-        return length < five ? $"{length / 1024.0:F2}" + " KB" : length < five * 1024 ? $"{length / 1048576.0:F2}" + " MB" :
-            length < five * 1048576 ? $"{length / 1073741824.0:F2}" + " GB" : $"{length / 1099511627776.0:F2}" + " TB";
+        return length < mb ? $"{length / 1024.0:F2}" + " KB" : length < mb * 1024 ? $"{length / 1048576.0:F2}" + " MB" :
+            length < mb * mb ? $"{length / 1073741824.0:F2}" + " GB" : $"{length / 1099511627776.0:F2}" + " TB";
     }
 }

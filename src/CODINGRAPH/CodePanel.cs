@@ -1135,11 +1135,11 @@ namespace CODINGRAPH
             {
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
-                    SizeF twospace = g.MeasureString("    /", font);
-                    SizeF onespace = g.MeasureString("/", font);
-                    space_size = (twospace.Width - onespace.Width) / 4;
+                    SizeF spaces_slash = g.MeasureString("    /", font);
+                    SizeF slash = g.MeasureString("/", font);
+                    space_size = (spaces_slash.Width - slash.Width) / 4;
                     tab_size = space_size * 4;
-                    line_height = twospace.Height * line_space_scale;
+                    line_height = spaces_slash.Height * line_space_scale;
                     high_light_block = null;
                     elements.Clear();
                     cal = false;

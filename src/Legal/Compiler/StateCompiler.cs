@@ -73,11 +73,11 @@ namespace Legal.Compiler
                 else
                 {
                     // Any popped character other than 't', ',' and '|' counts as false.
-                    int OCount = 0, FCount = 0; //TRUE和false计数器
+                    int TCount = 0, FCount = 0; //TRUE和false计数器
                     while (stack.Peek() != '(')
                     {
                         char c = stack.Pop();
-                        if (c == 't') OCount++;
+                        if (c == 't') TCount++;
                         else if (c != ',' && c != '|') FCount++;
                     }
                     stack.Pop();
@@ -97,14 +97,14 @@ namespace Legal.Compiler
                     switch (op)
                     {
                         case '!':
-                            stack.Push(OCount == 0 ? 't' : 'f');
+                            stack.Push(TCount == 0 ? 't' : 'f');
                             break;
                         case '&':
                             stack.Push((FCount == 0) ? 't' : 'f');
                             break;
                         case '|':
                         case ' ':
-                            stack.Push((OCount > 0) ? 't' : 'f');
+                            stack.Push((TCount > 0) ? 't' : 'f');
                             break;
                     }
                 }

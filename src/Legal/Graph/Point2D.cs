@@ -182,11 +182,11 @@ namespace Legal.Graph
                 return d1;
             }
             r = 0;
-            // pow is the foot point's fraction along p1→p2, read from X when dx is non-zero and
-            // from Y otherwise. Strictly between 0 and 1 it returns the perpendicular distance
+            // fraction is how far along p1→p2 the foot point lies, read from X when dx is non-zero
+            // and from Y otherwise. Strictly between 0 and 1 it returns the perpendicular distance
             // with r=0; otherwise it returns the nearer endpoint's distance with r of 1 or 2.
-            double pow = Math.Abs(dx)>float.Epsilon?dx / (p2.X - p1.X):dy/(p2.Y-p1.Y);
-            if (pow > 0 && pow < 1)
+            double fraction = Math.Abs(dx)>float.Epsilon?dx / (p2.X - p1.X):dy/(p2.Y-p1.Y);
+            if (fraction > 0 && fraction < 1)
                 return d;
             
             r = d1 < d2 ? 1 : 2;

@@ -46,7 +46,7 @@ namespace Legal.AI.Algorithm
         /// Holds the destination, the cell value that counts as passable, the working grid, the
         /// frontier keyed by cell and the finished cells. Execute resets all of them.
         /// </summary>
-        private static Point dist { get; set; }
+        private static Point dest { get; set; }
         private static int reachableVal { get; set; }
         private static int[,] map { get; set; }
         private static Dictionary<Point, AStar.ANode> openList { get; set; }
@@ -54,7 +54,7 @@ namespace Legal.AI.Algorithm
         /// <summary>
         /// 寻找两点之间的最短路
         /// </summary>
-        public static List<Point> Execute(int[,] mtx, int srcX, int srcY, int distX, int distY, int reachable = 0)
+        public static List<Point> Execute(int[,] mtx, int srcX, int srcY, int destX, int destY, int reachable = 0)
         {
             // Rows are Y and columns are X, so cells are read as [Y, X]. Any non-zero input
             // becomes 1 and the outer frame is forced to 1, so with the default reachable of 0 the
@@ -72,46 +72,46 @@ namespace Legal.AI.Algorithm
                 }
             }
             // The destination is opened even if the input marks it occupied.
-            map[distY, distX] = 0;
+            map[destY, destX] = 0;
             // Counts occupied input cells in the destination row, excluding the border columns.
-            // When exactly one is found, the row is cleared from distX to the right when the
-            // destination lies below the source, or from the left border up to distX otherwise.
+            // When exactly one is found, the row is cleared from destX to the right when the
+            // destination lies below the source, or from the left border up to destX otherwise.
             int blankLine = 0;
             for (int i = 1; i < maxcol - 1; i++)
-                if (mtx[distY, i] > 0)
+                if (mtx[destY, i] > 0)
                     blankLine++;
             if (blankLine == 1)
             {
-                if (distY > srcY)
+                if (destY > srcY)
                 {
-                    for (int k = distX; k < maxcol - 1; k++)
-                        map[distY, k] = 0;
+                    for (int k = destX; k < maxcol - 1; k++)
+                        map[destY, k] = 0;
                 }
                 else
                 {
-                    for (int k = 1; k <= distX; k++)
-                        map[distY, k] = 0;
+                    for (int k = 1; k <= destX; k++)
+                        map[destY, k] = 0;
                 }
             }
             // Sideways moves are always allowed. South is added when the destination is lower and
             // north otherwise, so the path never moves vertically away from the destination's row.
             // When source and destination share a row, north is added.
             int directionFreedom = ADIR_WEST | ADIR_EAST;
-            if (distY > srcY)
+            if (destY > srcY)
                 directionFreedom = ADIR_WEST | ADIR_EAST | ADIR_SOUTH;
             else
                 directionFreedom = ADIR_WEST | ADIR_EAST | ADIR_NORTH;
 
             openList = new Dictionary<Point, AStar.ANode>();
             closedList = new HashSet<Point>();
-            dist = new Point(distX, distY);
+            dest = new Point(destX, destY);
             reachableVal = reachable;
             AStar.ANode node = new AStar.ANode();
             node.point = new Point(srcX, srcY);
             node.parent = null;
             node.gn = 0;
             // Example: source (2,1) to destination (5,4) gives hn = 3 + 3 = 6, and so fn = 6.
-            node.hn = ManHattan(node.point, dist);
+            node.hn = ManHattan(node.point, dest);
             node.fn = node.gn + node.hn;
             openList.Add(node.point, node); //将原点加入open列表
             while (openList.Count > 0)
@@ -119,7 +119,7 @@ namespace Legal.AI.Algorithm
                 // The goal test runs when a cell is taken from the frontier, not when it is added.
                 AStar.ANode ps = FindMinFn(openList);
                 Point p = ps.point;
-                if (p.X == dist.X && p.Y == dist.Y)
+                if (p.X == dest.X && p.Y == dest.Y)
                 {
                     ANode rs = ps;
                     List<Point> pts = new List<Point>();
@@ -174,7 +174,7 @@ namespace Legal.AI.Algorithm
             node.point = point;
             node.parent = parent;
             node.gn = parent.gn + 1;
-            node.hn = ManHattan(point, dist);
+            node.hn = ManHattan(point, dest);
             node.fn = node.gn + node.hn;
 
             // hn depends only on the cell, so a lower fn here means fewer steps taken. In that
