@@ -21,9 +21,7 @@ public static class EncodingFileHelper
         {
             // Any failure while detecting or reading is rethrown as a new exception carrying only
             // the original message.
-            Encoding enc = GetFileEncodeType(filename);
-            string text = File.ReadAllText(filename, enc);
-            return text;
+            return File.ReadAllText(filename, GetFileEncodeType(filename));
         }
         catch (Exception e)
         {
@@ -64,14 +62,13 @@ public static class EncodingFileHelper
                         }
                         else
                         {
-                            // Encoding.Default is UTF-8 on .NET 8.
+                            // Encoding.Default is UTF-8 under Mono.
                             return Encoding.Default;
                         }
                     }
                     else
                     {
-                        bool IsGB2312 = IS_GB2312_CODEC(File.ReadAllBytes(filename));
-                        if (IsGB2312)
+                        if (IS_GB2312_CODEC(File.ReadAllBytes(filename)))
                         {
                             return Encoding.GetEncoding("GB2312");
                         }
@@ -183,7 +180,6 @@ public static class EncodingFileHelper
     {
         var ret1 = GB2312_LENGTH(buffer);
         var ret2 = UTF8_LENGTH(buffer);
-        int ascii1 = ret1[0];
         int len1 = ret1[2];
         int len2 = ret2[1];
 

@@ -56,8 +56,7 @@ namespace CODINGRAPH
                 g2.Optimization();
                 Philson_Xu xu = new Philson_Xu(g2, src.Tokens_Depth());
                 xu.Layout();
-                List<Point2D> p = xu.GetPoints();
-                g2.SetNodes(p);
+                g2.SetNodes(xu.GetPoints());
                 block_graph.Add(b.Id, g2);
                 return;
             }
@@ -742,7 +741,7 @@ namespace CODINGRAPH
             using Pen pen = new Pen(Color.FromArgb(32, 128, 255, 128), .5f);
             for(int i = 1; i < 10; i++)
             {
-                float x = (float)(size.Width * i / 10);
+                float x = size.Width * i / 10;
                 g.DrawLine(pen, x, 0, x, size.Height);
             }
         }
@@ -823,7 +822,7 @@ namespace CODINGRAPH
                 }
                 else
                 {
-                    using Font ft = new Font(font.FontFamily, (float)(font_size * (var_box_width - padding_left) / temp.Width));
+                    using Font ft = new Font(font.FontFamily, font_size * (var_box_width - padding_left) / temp.Width);
                     temp = g.MeasureString(vx.Buffer, ft);
                     g.DrawString(vx.Buffer, ft, var_string_brush, rs.Left + padding_left / 4, rs.Top + (line_height * 0.8f - temp.Height) / 2);
                 }

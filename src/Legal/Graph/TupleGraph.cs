@@ -132,7 +132,6 @@ namespace Legal.Graph
 			// Cleared first so that a miss drops the previous selection.
 			start_node = -1;
 
-			bool hit = false;
 			for (int i = 0; i < Nodes.Count; i++)
 			{
 				if (mouse.X >= Nodes[i].HotBox.Left)
@@ -152,7 +151,7 @@ namespace Legal.Graph
 				}
 			}
 
-			return hit;
+			return false;
 		}
 
 		/// <summary>
@@ -1053,8 +1052,7 @@ namespace Legal.Graph
 		/// </summary>
 		private double[] __points_image_size(double[] box, double min_length)
 		{
-			double dt = min_length;
-			return new[] { (box[1] - box[0]) * dt, (box[3] - box[2]) * dt };
+			return new[] { (box[1] - box[0]) * min_length, (box[3] - box[2]) * min_length };
 		}
 
 		/// <summary>

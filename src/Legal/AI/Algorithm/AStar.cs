@@ -22,7 +22,7 @@ namespace Legal.AI.Algorithm
         public class ANode
         {
             public Point point { get; set; }
-            public AStar.ANode? parent { get; set; }
+            public ANode? parent { get; set; }
             public int fn { get; set; }
             public int gn { get; set; }
             public int hn { get; set; }
@@ -49,7 +49,7 @@ namespace Legal.AI.Algorithm
         private static Point dest { get; set; }
         private static int reachableVal { get; set; }
         private static int[,] map { get; set; }
-        private static Dictionary<Point, AStar.ANode> openList { get; set; }
+        private static Dictionary<Point, ANode> openList { get; set; }
         private static HashSet<Point> closedList { get; set; }
         /// <summary>
         /// 寻找两点之间的最短路
@@ -102,11 +102,11 @@ namespace Legal.AI.Algorithm
             else
                 directionFreedom = ADIR_WEST | ADIR_EAST | ADIR_NORTH;
 
-            openList = new Dictionary<Point, AStar.ANode>();
+            openList = new Dictionary<Point, ANode>();
             closedList = new HashSet<Point>();
             dest = new Point(destX, destY);
             reachableVal = reachable;
-            AStar.ANode node = new AStar.ANode();
+            ANode node = new ANode();
             node.point = new Point(srcX, srcY);
             node.parent = null;
             node.gn = 0;
@@ -117,7 +117,7 @@ namespace Legal.AI.Algorithm
             while (openList.Count > 0)
             {
                 // The goal test runs when a cell is taken from the frontier, not when it is added.
-                AStar.ANode ps = FindMinFn(openList);
+                ANode ps = FindMinFn(openList);
                 Point p = ps.point;
                 if (p.X == dest.X && p.Y == dest.Y)
                 {
@@ -163,14 +163,14 @@ namespace Legal.AI.Algorithm
             // An empty list means the frontier ran out without reaching the destination.
             return new List<Point>();
         }
-        private static void AddToOpenList(Point point, AStar.ANode parent)
+        private static void AddToOpenList(Point point, ANode parent)
         {
             // A cell counts as passable only if its map value equals reachableVal exactly.
             if (!IsReachable(point))
                 return;
             if (closedList.Contains(point))
                 return;
-            AStar.ANode node = new AStar.ANode();
+            ANode node = new ANode();
             node.point = point;
             node.parent = parent;
             node.gn = parent.gn + 1;
@@ -206,9 +206,9 @@ namespace Legal.AI.Algorithm
         /// Linear scan of the frontier. On a tie, the first entry in dictionary enumeration order
         /// wins. It returns null only for an empty frontier, and the Execute loop never passes one.
         /// </summary>
-        private static AStar.ANode? FindMinFn(Dictionary<Point, AStar.ANode> list)
+        private static ANode? FindMinFn(Dictionary<Point, ANode> list)
         {
-            AStar.ANode? node = null;
+            ANode? node = null;
             foreach (var item in list)
             {
                 if (node == null)
