@@ -886,12 +886,12 @@ namespace CODINGRAPH
                 speed *= coe; //1.2; just good for the demo
             }
             // Index of the first box under the mouse, or -1.
-            int insert = -1;
-            for (int i = 0; i < vbox.Count && insert < 0; i++)
+            int hovered = -1;
+            for (int i = 0; i < vbox.Count && hovered < 0; i++)
             {
                 if (mouse.X >= vbox[i].Left && mouse.Y >= vbox[i].Top && mouse.X <= vbox[i].Right && mouse.Y <= vbox[i].Bottom)
                 {
-                    insert = i;
+                    hovered = i;
                 }
             }
             y = sy;
@@ -944,7 +944,7 @@ namespace CODINGRAPH
                 {
                     continue;
                 }
-                if (insert >= 0 && tx.Id != insert)
+                if (hovered >= 0 && tx.Id != hovered)
                 {
                     continue;
                 }
